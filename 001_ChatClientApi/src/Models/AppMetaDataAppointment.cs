@@ -38,7 +38,7 @@ namespace ChatClient.Api.Models
         public string Promotion { get; set; }
     }
 
-    public class ChatRepairShopAddress
+    public class ChatRepairShopInfo
     {
         [JsonProperty("@id")]
         public string ApiUrl { get; set; }
