@@ -296,7 +296,7 @@ namespace ChatClient.Ui
                 ConfirmedDate = confirmedDate.ConfirmedDate
             };
 
-            Context.SendMessage(ChatId, "Termin angenommen", confirmation).Wait();
+            Task.Run(() => Context.SendMessage(ChatId, "Termin angenommen", confirmation)).Wait();
         }
 
         private void MessageTextChanged(object sender, RoutedEventArgs e)
@@ -334,7 +334,7 @@ namespace ChatClient.Ui
                 ProposedDate = appointmentContext.ProposedDate
             };
 
-            Context.SendMessage(ChatId, "Terminvorschlag", proposal).Wait();
+            Task.Run(() => Context.SendMessage(ChatId, "Terminvorschlag", proposal)).Wait();
         }
 
         private void RejectAppointment(object sender, RoutedEventArgs e)
@@ -351,7 +351,7 @@ namespace ChatClient.Ui
                 AppointmentId = req.Appointment.AppointmentId
             };
 
-            Context.SendMessage(ChatId, "Termin abgelehnt", rejection).Wait();
+            Task.Run(() => Context.SendMessage(ChatId, "Termin abgelehnt", rejection)).Wait();
         }
 
         private void ShowVehicle(object sender, RoutedEventArgs e)
@@ -561,8 +561,8 @@ namespace ChatClient.Ui
                     {
                         Name = ctx.DocumentName,
                         Category = ctx.SelectedCategory.Name,
-                        ExternalVehicleId = ctx.SelectedVehicle.Id,
-                        Vin = ctx.SelectedVehicle.Vin,
+                        ExternalVehicleId = ctx.SelectedVehicle?.Id,
+                        Vin = ctx.SelectedVehicle?.Vin,
                         Mileage = ctx.Mileage,
                         Date = ctx.DocumentDate
                     };
@@ -576,8 +576,8 @@ namespace ChatClient.Ui
                     {
                         Id = ctx.OfferId,
                         Name = ctx.DocumentName,
-                        ExternalVehicleId = ctx.SelectedVehicle.Id,
-                        Vin = ctx.SelectedVehicle.Vin,
+                        ExternalVehicleId = ctx.SelectedVehicle?.Id,
+                        Vin = ctx.SelectedVehicle?.Vin,
                         Mileage = ctx.Mileage,
                         Date = ctx.DocumentDate,
                         Total = ctx.Total

@@ -1,0 +1,9 @@
+namespace ChatClient.Ui.Models
+{
+	public enum DocumentTypes
+	{
+		Attachment,
+		Offer,
+		Invoice
+	}
+}
