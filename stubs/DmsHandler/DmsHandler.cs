@@ -23,10 +23,11 @@ namespace ChatControlHost
 		readonly List<ChatCustomerInfo> Customers = new List<ChatCustomerInfo>();
 		readonly List<ChatVehicleInfo> Vehicles = new List<ChatVehicleInfo>();
 
-		/// <summary>The customer's number (its place in the list, from 1), or 0.</summary>
+		/// <summary>The customer's number (its place in the list, from 1), found by id or name, or 0.</summary>
 		public int FindCustomer(ChatCustomerInfo customer, int searchMode)
 		{
-			return Customers.FindIndex(c => c.EmailAddress == customer.EmailAddress && c.LastName == customer.LastName) + 1;
+			return Customers.FindIndex(c => (!string.IsNullOrWhiteSpace(c.Id) && c.Id == customer.Id)
+				|| (c.FirstName == customer.FirstName && c.LastName == customer.LastName)) + 1;
 		}
 
 		public int CreateCustomer(ChatCustomerInfo customer)
