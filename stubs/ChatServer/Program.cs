@@ -60,7 +60,7 @@ public static class ChatServerApp
         {
             var caller = Caller(ctx);
             return Results.Json(store.ChatsOf(caller)
-                .OrderByDescending(c => c.Messages.Where(m => m.AuthorId != caller.Id).Select(m => m.Inserted).DefaultIfEmpty(DateTime.MinValue).Max())
+                .OrderByDescending(c => store.MessagesOf(c).Where(m => m.AuthorId != caller.Id).Select(m => m.Inserted).DefaultIfEmpty(DateTime.MinValue).Max())
                 .Take(count)
                 .Select(c => store.ChatJson(c, null)));
         });
@@ -69,10 +69,10 @@ public static class ChatServerApp
             WithChat(ctx, chatId, chat => Results.Json(store.ChatJson(chat, Caller(ctx)).Users)));
 
         app.MapGet("/api/v1/user/chats/messages/get/{chatId:guid}", (HttpContext ctx, Guid chatId) =>
-            WithChat(ctx, chatId, chat => Results.Json(chat.Messages.ToList())));
+            WithChat(ctx, chatId, chat => Results.Json(store.MessagesOf(chat))));
 
         app.MapGet("/api/v1/user/chats/messages/getlast/{chatId:guid}/{count:int}", (HttpContext ctx, Guid chatId, int count) =>
-            WithChat(ctx, chatId, chat => Results.Json(chat.Messages.Skip(Math.Max(0, chat.Messages.Count - count)).ToList())));
+            WithChat(ctx, chatId, chat => Results.Json(store.MessagesOf(chat).TakeLast(count))));
 
         app.MapPost("/api/v1/user/chats/messages/send", async (HttpContext ctx, SendRequest body) =>
             await WithChatAsync(ctx, body.Id, chat => Post(chat, Caller(ctx), body.Message, body.AppMetaData, null)));
@@ -225,6 +225,11 @@ public class ChatStore
         .Where(id => id != except?.Id)
         .Select(id => new ChatUserJson(id, Users.FirstOrDefault(u => u.Id == id)?.DisplayName))
         .ToList());
+
+    public List<MessageJson> MessagesOf(ChatRecord chat)
+    {
+        lock (_lock) return chat.Messages.ToList();
+    }
 
     public MessageJson Add(ChatRecord chat, UserRecord author, string text, string appMetaData, AttachmentJson attachment)
     {
