@@ -185,7 +185,11 @@ namespace pepperdotnet
 			{
 				if (!s_mapLists.TryGetValue(p_hList, out var l_cList))
 					return ERROR_INVALID_HANDLE;
-				l_cList.Add(new KeyValuePair<string, object>(p_sName, p_cValue));
+				int l_iIndex = l_cList.FindIndex(e => e.Key == p_sName);
+				if (l_iIndex < 0)
+					l_cList.Add(new KeyValuePair<string, object>(p_sName, p_cValue));
+				else
+					l_cList[l_iIndex] = new KeyValuePair<string, object>(p_sName, p_cValue);
 				return 0;
 			}
 		}

@@ -113,6 +113,15 @@ namespace Backend.Tests
             Assert.Equal(2, output["hReceipt"].getList()["hInner"].getList()["iCopies"].getInt());
             Assert.Equal(-1, Assert.Throws<PepperException>(() => output["iAmount"].getString()).getFunctionResult());
             Assert.Throws<PepperException>(() => output["sCurrency"].getList());
+
+            var instance = new TestInstance(0);
+            var configured = instance.Configure(new OptionList { { "iTimeoutSec", new Option(31L) }, { "hHost", new Option(new OptionList { { "sAddr", new Option("kasse-3") }, { "iPort", new Option(20007L) } }) } });
+            configured["iTimeoutSec"] = new Option(45L);
+            var sentBack = instance.Utility(configured);
+            Assert.Equal(new[] { "iTimeoutSec", "hHost" }, sentBack.Keys);
+            Assert.Equal(45, sentBack["iTimeoutSec"].getInt());
+            Assert.Equal("kasse-3", sentBack["hHost"].getList()["sAddr"].getString());
+            Assert.Equal(20007, sentBack["hHost"].getList()["iPort"].getInt());
         }
 
         [Fact]
