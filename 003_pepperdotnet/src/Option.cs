@@ -116,7 +116,7 @@ namespace pepperdotnet
 		public OptionList getList()
 		{
 			if (LIST != this.m_iType) {
-				throw new PepperException("Tried getInt but content type is not numerical", -1);
+				throw new PepperException("Tried getList but content type is not a list", -1);
 			}
 			return this.m_cOptionList;
 		}
