@@ -45,7 +45,7 @@ namespace ChatClient.Ui.Client
 					model = vehicle;
 					break;
 				case AppMetaDataAppointment appointment:
-					if (appointment.CustomerInfo != null)
+					if (appointment.CustomerInfo != null && Context.Customer == null)
 						Context.Customer = new CustomerInfoModel(appointment.CustomerInfo, message, OwnId);
 					if (appointment.VehicleInfo != null)
 						AddVehicle(new VehicleInfoModel(appointment.VehicleInfo, message, OwnId));
