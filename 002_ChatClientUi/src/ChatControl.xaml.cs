@@ -533,6 +533,12 @@ namespace ChatClient.Ui
 
             if (!string.IsNullOrEmpty(uri) && !string.IsNullOrEmpty(name))
             {
+                if (WebSource.IsDangerous(name))
+                {
+                    MessageBox.Show("Dateien dieses Typs können Programme starten und werden deshalb nicht geöffnet.");
+                    return;
+                }
+
                 var localFileTask = WebSource.SaveToTemp(uri, name);
 
                 Process.Start(await localFileTask);
@@ -546,6 +552,12 @@ namespace ChatClient.Ui
             var attachment = image.DataContext as AttachmentModel;
             if (attachment != null)
             {
+                if (WebSource.IsDangerous(attachment.Attachment.Name))
+                {
+                    MessageBox.Show("Dateien dieses Typs können Programme starten und werden deshalb nicht geöffnet.");
+                    return;
+                }
+
                 var localFileTask = WebSource.SaveToTemp(attachment.FileLocation, attachment.Attachment.Name);
 
                 Process.Start(await localFileTask);

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Net.Http;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Web;
 
@@ -25,5 +26,16 @@ namespace ChatClient.Ui.Utils
 		/// upload button (fileType) chose the file.
 		/// </summary>
 		public static string GetMimeType(string file, string fileType) => MimeMapping.GetMimeMapping(file);
+
+		/// <summary>
+		/// Whether Windows counts the file's type as one that can run code, such as a program, a script
+		/// or a shortcut. Windows drops trailing dots and spaces from a file name, so they hide no
+		/// extension.
+		/// </summary>
+		public static bool IsDangerous(string file) => AssocIsDangerous(Path.GetExtension(file.TrimEnd('.', ' ')));
+
+		[DllImport("shlwapi.dll", CharSet = CharSet.Unicode)]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		static extern bool AssocIsDangerous(string pszAssoc);
 	}
 }

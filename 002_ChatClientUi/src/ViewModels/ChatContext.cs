@@ -139,9 +139,10 @@ namespace ChatClient.Ui.ViewModels
 		{
 			// FileType is passed to the MIME lookup together with the file path.
 			var mimeType = WebSource.GetMimeType(file, FileType);
-			// FileMode.Open throws if the file is missing. The stream stays open until the awaited
-			// upload finishes and is then disposed.
-			using (var stream = new FileStream(file, FileMode.Open))
+			// FileMode.Open throws if the file is missing. The file is only read, and another program
+			// may keep it open for writing. The stream stays open until the awaited upload finishes and
+			// is then disposed.
+			using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
 				var content = new FileParameter(stream, file);
 				return await ChatService.UploadFile(content, chatId, mimeType, message, appMetaData);
