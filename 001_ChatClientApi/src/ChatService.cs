@@ -67,12 +67,12 @@ namespace ChatClient.Api
                 throw new Exception("Not authenticated");
             }
 
-            // The status code is not checked, so an error body is passed to the deserializer as if
-            // it were a chat list.
+            // An error status throws HttpRequestException before the body is read as a chat list.
             string request = _domain + "/api/v1/user/chats/get";
             try
             {
                 var response = await _client.GetAsync(request);
+                response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
                 var chats = JsonConvert.DeserializeObject<List<Chat>>(content);
@@ -96,6 +96,7 @@ namespace ChatClient.Api
             try
             {
                 var response = await _client.GetAsync(request);
+                response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
                 var chats = JsonConvert.DeserializeObject<List<ChatMessage>>(content);
@@ -120,6 +121,7 @@ namespace ChatClient.Api
             try
             {
                 var response = await _client.GetAsync(request);
+                response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
                 var chats = JsonConvert.DeserializeObject<List<ChatMessage>>(content);
@@ -143,6 +145,7 @@ namespace ChatClient.Api
             try
             {
                 var response = await _client.GetAsync(request);
+                response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
                 var chats = JsonConvert.DeserializeObject<List<ChatUser>>(content);
@@ -166,6 +169,7 @@ namespace ChatClient.Api
             try
             {
                 var response = await _client.GetAsync(request);
+                response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
                 var chats = JsonConvert.DeserializeObject<List<Chat>>(content);
@@ -189,6 +193,7 @@ namespace ChatClient.Api
             try
             {
                 var response = await _client.GetAsync(request);
+                response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
                 var chats = JsonConvert.DeserializeObject<OwnId>(content);
@@ -214,6 +219,7 @@ namespace ChatClient.Api
             try
             {
                 var response = await _client.GetAsync(request);
+                response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
                 var chats = JsonConvert.DeserializeObject<DisplayNameModel>(content);
@@ -240,6 +246,7 @@ namespace ChatClient.Api
                 // NewChatMessage's serialization.
                 StringContent jsonPayload = new StringContent(JsonConvert.SerializeObject(message), Encoding.UTF8, "application/json");
                 var response = await this._client.PostAsync(request, jsonPayload);
+                response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
                 var chats = JsonConvert.DeserializeObject<SendMessageResponse>(content);
@@ -322,11 +329,12 @@ namespace ChatClient.Api
                     request_.RequestUri = new System.Uri(request, System.UriKind.RelativeOrAbsolute);
 
                     var response = await _client.SendAsync(request_);
+                    response.EnsureSuccessStatusCode();
                     var content2 = await response.Content.ReadAsStringAsync();
 
                     var reply = JsonConvert.DeserializeObject<SendMessageResponse>(content2);
-                    // Only the inner Message is returned; a null or unexpected reply body makes
-                    // this line throw NullReferenceException.
+                    // Only the inner Message is returned; an error status has thrown above, and a
+                    // successful reply without a body makes this line throw NullReferenceException.
                     return reply.Message;
                 }
             }

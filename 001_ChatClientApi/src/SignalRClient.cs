@@ -39,9 +39,22 @@ namespace ChatClient.Api
             //On connection lost
             conn.Closed += async (error) =>
             {
-                // Closed fires only after automatic reconnect has given up, so this restarts the
-                // connection by hand.
-                await conn.StartAsync();
+                // A deliberate StopAsync closes without an error, or with a cancellation while
+                // reconnecting, and stays closed. Otherwise Closed fires only after automatic
+                // reconnect has given up, so this restarts the connection by hand; a restart that
+                // fails is reported, as nothing else sees it.
+                if (error == null || error is OperationCanceledException)
+                {
+                    return;
+                }
+                try
+                {
+                    await conn.StartAsync();
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("Signalr restart failed: " + ex.Message);
+                }
             };
 
             return conn;

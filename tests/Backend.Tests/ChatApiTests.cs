@@ -150,6 +150,12 @@ namespace Backend.Tests
             Assert.Equal("live", Newtonsoft.Json.JsonConvert.DeserializeObject<ChatMessage>(json).Text);
             Assert.Equal(1, handler.Calls);
             await hub.Stop();
+
+            // A stopped hub stays stopped: what is sent afterwards reaches it no more.
+            await Task.Delay(1000);
+            await service.SendMessage(new NewChatMessage { Id = ChatServerFixture.MaxChat, Message = "after stop" });
+            await Task.Delay(1000);
+            Assert.Equal(1, handler.Calls);
         }
 
         [Fact]

@@ -54,8 +54,12 @@ namespace ChatClient.Client
 
         public async Task Stop()
         {
-            // Throws if Start has not finished, because _conn is still null until Create returns.
-            await this._conn.StopAsync();
+            // _conn is null until Create returns, and stays null if Start failed; Stop then has
+            // nothing to stop.
+            if (this._conn != null)
+            {
+                await this._conn.StopAsync();
+            }
         }
     }
 }
