@@ -145,8 +145,13 @@ namespace pepperdotnet
 		protected OptionList pepConfigure(OptionList p_cInputOptions)
 		{
 			// Hands this object to the native side along with the converted options; this call
-			// does not return the output options, which are fetched by the getter below.
-			PepperDotNet.pepConfigure(this.m_hInstance, this, Helper.mapToList(p_cInputOptions));
+			// does not return the output options, which are fetched by the getter below only after
+			// a status of 0.
+			int iResult = PepperDotNet.pepConfigure(this.m_hInstance, this, Helper.mapToList(p_cInputOptions));
+			if (0 != iResult)
+			{
+				throw new PepperException((long)iResult);
+			}
 
 			IntPtr hOut = PepperDotNet.pepConfigure_OutResult_GetOutputOptions(this.m_hInstance);
 			// Helper.listToMap turns the native output handle into an OptionList, a dictionary of

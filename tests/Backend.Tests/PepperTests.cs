@@ -44,9 +44,16 @@ namespace Backend.Tests
         [Fact]
         public void P2_ConfigureReturnsOutputOptions()
         {
-            var output = new TestInstance(0).Configure(new OptionList { { "sLanguage", new Option("de") } });
+            var instance = new TestInstance(0);
+            var output = instance.Configure(new OptionList { { "sLanguage", new Option("de") } });
 
             Assert.Equal("de", output["sLanguage"].getString());
+
+            // A failed configure throws its own status, before any output options are read.
+            instance.pepFreeInstance();
+            var failed = Assert.Throws<PepperException>(() => instance.Configure(new OptionList()));
+            Assert.Equal(PepperDotNet.ERROR_INVALID_HANDLE, failed.getFunctionResult());
+            Assert.DoesNotContain("option list", failed.Message);
         }
 
         [Fact]
