@@ -46,8 +46,7 @@ namespace pepperdotnet
 			// Blocks until completion, so the output options are read only after the operation
 			// reports finished.
 			waitCompletion();
-			OptionList l_cResult = Helper.listToMap(m_hOutputOptions);
-			return l_cResult;
+			return Helper.listToMap(m_hOutputOptions);
 		}
 
 		public nint
@@ -69,11 +68,11 @@ namespace pepperdotnet
 
 
 		private void
-		_waitReady(bool p_bUsage)
+		_waitReady(bool p_bWait)
 		{
 			// On a nonzero code this throws before m_bReady is touched, so a failed query never
 			// marks the operation ready.
-			long l_iRes = PepperDotNet.pepOperationStatus(m_hInstance, m_hOperation, p_bUsage);
+			long l_iRes = PepperDotNet.pepOperationStatus(m_hInstance, m_hOperation, p_bWait);
 			if(0 != l_iRes)
 			{
 				throw new PepperException("Error in pepOperationStatus");

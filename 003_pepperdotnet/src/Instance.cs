@@ -107,7 +107,7 @@ namespace pepperdotnet
 			{
 				// Throwing here happens before m_hInstance is assigned, so a failed construction
 				// never holds a handle; the native status code travels in the exception.
-				throw new PepperException("Failed to create a new PEPPER instance", (long)iResult);
+				throw new PepperException("Failed to create a new PEPPER instance", iResult);
 			}
 
 			// Pick up the generated random instance identifier.
@@ -129,7 +129,7 @@ namespace pepperdotnet
 			int iResult = PepperDotNet.pepFreeInstance(this.m_hInstance);
 			if (iResult != 0)
 			{
-				throw new PepperException((long)iResult);
+				throw new PepperException(iResult);
 			}
 			// Only reached on status 0; any later call on this object passes -1 to the native side
 			// instead of the freed handle.
@@ -150,14 +150,13 @@ namespace pepperdotnet
 			int iResult = PepperDotNet.pepConfigure(this.m_hInstance, this, Helper.mapToList(p_cInputOptions));
 			if (0 != iResult)
 			{
-				throw new PepperException((long)iResult);
+				throw new PepperException(iResult);
 			}
 
 			IntPtr hOut = PepperDotNet.pepConfigure_OutResult_GetOutputOptions(this.m_hInstance);
 			// Helper.listToMap turns the native output handle into an OptionList, a dictionary of
 			// Option values keyed by name.
-			OptionList outputOptions = Helper.listToMap(hOut);
-			return outputOptions;
+			return Helper.listToMap(hOut);
 		}
 
 
@@ -176,7 +175,7 @@ namespace pepperdotnet
 			int iResult = PepperDotNet.pepPrepareOperation(this.m_hInstance, p_iOperation, Helper.mapToList(p_cInputOptions));
 			if (0L != iResult)
 			{
-				throw new PepperException((long)iResult);
+				throw new PepperException(iResult);
 			}
 
 			// Both getters take the instance handle and the operation id rather than a per-call
@@ -202,7 +201,7 @@ namespace pepperdotnet
 			int iResult = PepperDotNet.pepStartOperation(this.m_hInstance, p_iOperation, Helper.mapToList(p_cInputOptions));
 			if (0L != iResult)
 			{
-				throw new PepperException((long)iResult);
+				throw new PepperException(iResult);
 			}
 
 			IntPtr hFuture = PepperDotNet.pepStartOperation_OutResult_GetOperationHandle(this.m_hInstance, p_iOperation);
@@ -223,7 +222,7 @@ namespace pepperdotnet
 			int iResult = PepperDotNet.pepExecuteOperation(this.m_hInstance, p_iOperation, Helper.mapToList(p_cInputOptions));
 			if (0L != iResult)
 			{
-				throw new PepperException((long)iResult);
+				throw new PepperException(iResult);
 			}
 
 			IntPtr hFuture = PepperDotNet.pepExecuteOperation_OutResult_GetOperationHandle(this.m_hInstance, p_iOperation);
@@ -246,7 +245,7 @@ namespace pepperdotnet
 			int iResult = PepperDotNet.pepFinalizeOperation(this.m_hInstance, p_iOperation, Helper.mapToList(p_cInputOptions));
 			if (0L != iResult)
 			{
-				throw new PepperException((long)iResult);
+				throw new PepperException(iResult);
 			}
 
 			IntPtr hFuture = PepperDotNet.pepFinalizeOperation_OutResult_GetOperationHandle(this.m_hInstance, p_iOperation);
@@ -267,12 +266,11 @@ namespace pepperdotnet
 			int iResult = PepperDotNet.pepUtility(this.m_hInstance, Helper.mapToList(p_cInputOptions));
 			if (0L != iResult)
 			{
-				throw new PepperException("Failed to execute utility method", (long)iResult);
+				throw new PepperException("Failed to execute utility method", iResult);
 			}
 
 			IntPtr hOut = PepperDotNet.pepUtility_OutResult_GetOutputOptionsHandle(this.m_hInstance);
-			OptionList outputOptions = Helper.listToMap(hOut);
-			return outputOptions;
+			return Helper.listToMap(hOut);
 		}
 
 
@@ -289,7 +287,7 @@ namespace pepperdotnet
 			int iResult = PepperDotNet.pepAuxiliary(this.m_hInstance, Helper.mapToList(p_cInputOptions));
 			if (0L != iResult)
 			{
-				throw new PepperException((long)iResult);
+				throw new PepperException(iResult);
 			}
 
 			IntPtr hOperation = PepperDotNet.pepAuxiliary_OutResult_GetOperationHandle(this.m_hInstance);
@@ -307,7 +305,7 @@ namespace pepperdotnet
 			int iResult = PepperDotNet.pepAuxiliary(this.m_hInstance, Helper.mapToList(p_cInputOptions));
 			if (0L != iResult)
 			{
-				throw new PepperException((long)iResult);
+				throw new PepperException(iResult);
 			}
 
 			IntPtr hOperation = PepperDotNet.pepAuxiliary_OutResult_GetOperationHandle(this.m_hInstance);
