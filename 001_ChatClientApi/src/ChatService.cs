@@ -75,9 +75,7 @@ namespace ChatClient.Api
                 response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
-                var chats = JsonConvert.DeserializeObject<List<Chat>>(content);
-
-                return chats;
+                return JsonConvert.DeserializeObject<List<Chat>>(content);
             }
             catch (ApiException)
             {
@@ -99,9 +97,7 @@ namespace ChatClient.Api
                 response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
-                var chats = JsonConvert.DeserializeObject<List<ChatMessage>>(content);
-
-                return chats;
+                return JsonConvert.DeserializeObject<List<ChatMessage>>(content);
             }
             catch (ApiException)
             {
@@ -124,9 +120,7 @@ namespace ChatClient.Api
                 response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
-                var chats = JsonConvert.DeserializeObject<List<ChatMessage>>(content);
-
-                return chats;
+                return JsonConvert.DeserializeObject<List<ChatMessage>>(content);
             }
             catch (ApiException)
             {
@@ -148,9 +142,7 @@ namespace ChatClient.Api
                 response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
-                var chats = JsonConvert.DeserializeObject<List<ChatUser>>(content);
-
-                return chats;
+                return JsonConvert.DeserializeObject<List<ChatUser>>(content);
             }
             catch (ApiException)
             {
@@ -172,9 +164,7 @@ namespace ChatClient.Api
                 response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
-                var chats = JsonConvert.DeserializeObject<List<Chat>>(content);
-
-                return chats;
+                return JsonConvert.DeserializeObject<List<Chat>>(content);
             }
             catch (ApiException)
             {
@@ -196,9 +186,7 @@ namespace ChatClient.Api
                 response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
-                var chats = JsonConvert.DeserializeObject<OwnId>(content);
-
-                return chats;
+                return JsonConvert.DeserializeObject<OwnId>(content);
             }
             catch (ApiException)
             {
@@ -222,9 +210,7 @@ namespace ChatClient.Api
                 response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
-                var chats = JsonConvert.DeserializeObject<DisplayNameModel>(content);
-
-                return chats;
+                return JsonConvert.DeserializeObject<DisplayNameModel>(content);
             }
             catch (ApiException)
             {
@@ -249,9 +235,7 @@ namespace ChatClient.Api
                 response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
-                var chats = JsonConvert.DeserializeObject<SendMessageResponse>(content);
-
-                return chats;
+                return JsonConvert.DeserializeObject<SendMessageResponse>(content);
             }
             catch (ApiException)
             {
