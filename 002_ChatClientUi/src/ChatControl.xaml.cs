@@ -539,9 +539,7 @@ namespace ChatClient.Ui
                     return;
                 }
 
-                var localFileTask = WebSource.SaveToTemp(uri, name);
-
-                Process.Start(await localFileTask);
+                Process.Start(await WebSource.SaveToTemp(uri, name));
             }
         }
 
@@ -558,9 +556,7 @@ namespace ChatClient.Ui
                     return;
                 }
 
-                var localFileTask = WebSource.SaveToTemp(attachment.FileLocation, attachment.Attachment.Name);
-
-                Process.Start(await localFileTask);
+                Process.Start(await WebSource.SaveToTemp(attachment.FileLocation, attachment.Attachment.Name));
             }
         }
 
@@ -578,7 +574,7 @@ namespace ChatClient.Ui
                         Mileage = ctx.Mileage,
                         Date = ctx.DocumentDate
                     };
-                    ((AppMetaData)attachment).MetaDataType = "attachment";
+                    attachment.MetaDataType = "attachment";
 
                     return JsonConvert.SerializeObject(attachment);
                 case Models.DocumentTypes.Offer:
@@ -594,7 +590,7 @@ namespace ChatClient.Ui
                         Date = ctx.DocumentDate,
                         Total = ctx.Total
                     };
-                    ((AppMetaData)invoice).MetaDataType = "invoice";
+                    invoice.MetaDataType = "invoice";
 
                     return JsonConvert.SerializeObject(invoice);
                 default:
